@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace Ralnomex.AppConnect
+{
+    public interface IServer
+    {
+        void SendMessage(Message message, IPEndPoint client = null);
+    }
+}
