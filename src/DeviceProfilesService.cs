@@ -123,9 +123,9 @@ namespace Ralnomex.AppConnect
                     var deviceProfile = new DeviceProfile(null)
                     {
                         Name = profile.Name,
-                        Idiom = profile.Idiom,
+                        Idiom = (Device.IdiomEnum)profile.Idiom,
                         Platform = GetPlatform(profile.Platform),
-                        Orientation = profile.Orientation,
+                        Orientation = (Device.OrientationEnum)profile.Orientation,
                         Width = profile.Width,
                         Height = profile.Height,
                         Dpi = profile.Dpi,
