@@ -35,6 +35,7 @@ namespace Ralnomex.AppConnect
 
                 _server = new WeakReference<IServer>(server);
                 _sender = sender;
+                Update();
 
             }, DispatchPriority.HighPriority);
         }
