@@ -52,7 +52,7 @@ namespace Ralnomex.AppConnect
             }
             else
             {
-                Console.WriteLine($"AppConnect not started on port {port}...\n {errorMessage}");
+                Console.WriteLine($"AppConnect not started on port {port - 1}...\n {errorMessage}");
             }
         }
 

@@ -25,6 +25,7 @@ namespace Ralnomex.AppConnect
         {
             QCoreApplication.ExecuteInMainThread(() =>
             {
+                _root?.Dispose();
                 _root = ItemsTreeItem.GetRoot();
                 if (_root == null)
                 {
@@ -42,12 +43,16 @@ namespace Ralnomex.AppConnect
 
         private void Stop()
         {
-            _root?.Dispose();
-            _server = null;
-            _sender = null;
-            _root = null;
+            QCoreApplication.ExecuteInMainThread(() =>
+            {
+                _root?.Dispose();
+                _server = null;
+                _sender = null;
+                _root = null;
 
-            Console.WriteLine("Items tree stopped...");
+                Console.WriteLine("Items tree stopped...");
+
+            }, DispatchPriority.HighPriority);
         }
 
         private void Update()

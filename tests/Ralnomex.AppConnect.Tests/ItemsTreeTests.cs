@@ -16,6 +16,8 @@ namespace Ralnomex.AppConnect.Tests
             var request = client.Receive();
             Assert.Equal(("itemsTree", (byte)MessageType.Request, "ItemsTreeData"), (request.Service, request.Type, request.Text));
             mark = Host.WaitFor("Items tree started...", mark);
+            client.Send("itemsTree", "start");
+            client.Receive();
 
             QCoreApplication.SendEvent(Host.Root, new QMouseEvent(12, 34));
             mark = Host.WaitFor("EventFilter: ", mark);
