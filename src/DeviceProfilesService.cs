@@ -164,7 +164,7 @@ namespace Ralnomex.AppConnect
             }
         }
 
-        private void NotImpossible()
+        private void ScreenshotImpossible()
         {
             Console.WriteLine("It is impossible to get a screenshot");
         }
@@ -174,7 +174,7 @@ namespace Ralnomex.AppConnect
             var window = QGuiApplication.MainWindow;
             if (window == null)
             {
-                NotImpossible();
+                ScreenshotImpossible();
                 return;
             }
 
@@ -193,8 +193,8 @@ namespace Ralnomex.AppConnect
 
             Task.Run(async () =>
             {
-                bool sending = false;
-                for (int i = 0; !sending && i < 3; i++)
+                bool sent = false;
+                for (int i = 0; !sent && i < 3; i++)
                 {
                     await QCoreApplication.DispatchAsync(async () =>
                     {
@@ -228,7 +228,7 @@ namespace Ralnomex.AppConnect
                             {
                                 var response = message.CreateResponse("screenshot", data);
                                 server.SendMessage(response, sender);
-                                sending = true;
+                                sent = true;
                             }
                         }
 
@@ -236,9 +236,9 @@ namespace Ralnomex.AppConnect
                     }, DispatchPriority.HighPriority);
                 }
 
-                if (!sending)
+                if (!sent)
                 {
-                    NotImpossible();
+                    ScreenshotImpossible();
                 }
             });
         }

@@ -67,8 +67,8 @@ namespace Ralnomex.AppConnect
                             return;
                         }
 
-                        var engine_obj = component.Create();
-                        Console.WriteLine("Object " + engine_obj?.ObjectName);
+                        var createdObject = component.Create();
+                        Console.WriteLine("Object " + createdObject?.ObjectName);
                     }
                 }
                 finally
