@@ -59,27 +59,23 @@ namespace Ralnomex.AppConnect
                 switch (text)
                 {
                     case "setZoom":
-                        var zoom = message.GetData<float>();
-                        deviceConfiguration.Zoom = zoom;
+                        deviceConfiguration.Zoom = message.GetData<float>();
                         ActivateApplication();
                         break;
                     case "setTouchZones":
-                        var visible = message.GetData<bool>();
-                        deviceConfiguration.TouchZones = visible;
+                        deviceConfiguration.TouchZones = message.GetData<bool>();
                         ActivateApplication();
                         break;
                     case "setAppearance":
-                        var appearance = message.GetData<int>();
                         var theme = new Theme();
-                        theme.Appearance = appearance;
+                        theme.Appearance = message.GetData<int>();
                         ActivateApplication();
                         break;
                     case "screenshot":
                         TakeScreenshot(server, sender, message);
                         break;
                     case "setProfile":
-                        var profileInfo = message.GetData<DeviceProfileInfo>();
-                        SetProfile(profileInfo);
+                        SetProfile(message.GetData<DeviceProfileInfo>());
                         ActivateApplication();
                         break;
                     default:

@@ -130,8 +130,7 @@ namespace Ralnomex.AppConnect
         {
             if (data != null)
             {
-                var text = JsonConvert.SerializeObject(data);
-                Text = text;
+                Text = JsonConvert.SerializeObject(data);
             }
         }
 
